@@ -19,6 +19,7 @@ namespace CatgoryCorpusBuilder
         static DateTime lout = DateTime.Now;
         static void Main(string[] args)
         {
+            if (args.Length > 0) basedir = args[0];
             string[] adultdirs = Directory.GetDirectories(basedir);
 
 
@@ -61,28 +62,28 @@ namespace CatgoryCorpusBuilder
 
                 if (n == "") return;
                 // Depth is measured on the part of the path after "\Top\"; a path without that
-                // marker is kept whole, so the base folder itself, which contains a drive colon,
-                // is never cut off by the depth test.
-                var st = n.Contains("\\Top\\") ? n.Split(new string[] { "\\Top\\" }, StringSplitOptions.None)[1] : n;
+                // marker is kept whole, so the base folder itself, a rooted path, is never cut off
+                // by the depth test.
+                var st = n.Contains(Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar) ? n.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] : n;
 
 
                 // Example: "Arts\Movies\Genres\Drama\Classic" has 5 parts, more than leveldeep 4,
                 // so it is skipped along with everything below it.
-                if (st.Split('\\').Length > leveldeep && !st.Contains(":")) return;
-                Console.WriteLine(n.Split(new string[] { "\\Top\\" }, StringSplitOptions.None)[1] + " " + File.Exists(n + "\\corpus.txt"));
+                if (st.Split(Path.DirectorySeparatorChar).Length > leveldeep && !Path.IsPathRooted(st)) return;
+                Console.WriteLine(n.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] + " " + File.Exists(Path.Combine(n, "corpus.txt")));
 
                 Console.WriteLine("=========================================================");
                 // Any earlier corpus is removed so the category is always rebuilt from its pages.
-                if (File.Exists(n + "\\corpus.txt"))
+                if (File.Exists(Path.Combine(n, "corpus.txt")))
                 {
-                    File.Delete(n + "\\corpus.txt");
+                    File.Delete(Path.Combine(n, "corpus.txt"));
                 }
-                if (!File.Exists(n + "\\corpus.txt"))
+                if (!File.Exists(Path.Combine(n, "corpus.txt")))
                 {
 
 
 
-                    var ct = n.Split(new string[] { "\\Top\\" }, StringSplitOptions.None)[1].Split(new string[] { "\\" }, StringSplitOptions.None).Length;
+                    var ct = n.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1].Split(new string[] { Path.DirectorySeparatorChar.ToString() }, StringSplitOptions.None).Length;
 
                     Filter crpt = new Filter();
                     Corpus crp = new Corpus();
@@ -108,11 +109,11 @@ namespace CatgoryCorpusBuilder
                     Console.WriteLine("processing: " + n);
                     crpt.Load(crpf, crp);
                     Console.WriteLine("saving: " + n);
-                    if (File.Exists(n + "\\corpus.txt"))
+                    if (File.Exists(Path.Combine(n, "corpus.txt")))
                     {
-                        File.Delete(n + "\\corpus.txt");
+                        File.Delete(Path.Combine(n, "corpus.txt"));
                     }
-                    crpt.ToFile(n + "\\corpus.txt");
+                    crpt.ToFile(Path.Combine(n, "corpus.txt"));
 
 
 
@@ -173,9 +174,9 @@ namespace CatgoryCorpusBuilder
         private static void loadrec(Corpus crp, string cat, string dir, bool exclude)
         {
 
-            string dt = dir.Contains("\\Top\\") ? dir.Split(new string[] { "\\Top\\" }, StringSplitOptions.None)[1] : dir;
-            string cat_ = cat.Contains("\\Top\\") ? cat.Split(new string[] { "\\Top\\" }, StringSplitOptions.None)[1] : cat;
-            if (dt.Split('\\').Length > leveldeep && !dt.Contains(":")) return;
+            string dt = dir.Contains(Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar) ? dir.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] : dir;
+            string cat_ = cat.Contains(Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar) ? cat.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] : cat;
+            if (dt.Split(Path.DirectorySeparatorChar).Length > leveldeep && !Path.IsPathRooted(dt)) return;
 
             // Progress is printed at most once every 5 seconds, so the deep recursion does not
             // flood the console.
@@ -190,14 +191,14 @@ namespace CatgoryCorpusBuilder
 
 
                 // strict : exclude needs no further checks!
-                var orgs = cat.Split(new string[] { "\\Top\\" }, StringSplitOptions.None);
+                var orgs = cat.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None);
                 if (orgs.Length > 1)
                 {
                     // Example: category "Arts\Movies_and_TV" gives the pieces Arts, Movies, and,
                     // TV, world, region, reference. Any folder whose full path contains one of
                     // these, ignoring case, is skipped with its whole subtree.
                     string fu = orgs[1] + ",world,region,reference";
-                    var orgnames = fu.Split(new string[] { "\\", "_", "," }, StringSplitOptions.None);
+                    var orgnames = fu.Split(new string[] { Path.DirectorySeparatorChar.ToString(), "_", "," }, StringSplitOptions.None);
                     foreach (var s in orgnames)
                     {
                         // "and" and empty pieces are ignored because they would match nearly every
@@ -265,9 +266,9 @@ namespace CatgoryCorpusBuilder
             // below draws again on a duplicate key, since Add would throw.
             SortedDictionary<double, string> kl = new SortedDictionary<double, string>();
             var rnd = new Random(DateTime.Now.Millisecond);
-            var dt_ = dir.Contains("\\Top\\") ? dir.Split(new string[] { "\\Top\\" }, StringSplitOptions.None)[1] : dir;
+            var dt_ = dir.Contains(Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar) ? dir.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] : dir;
 
-            if (dt_.Split('\\').Length > leveldeep && !dt.Contains(":")) return;
+            if (dt_.Split(Path.DirectorySeparatorChar).Length > leveldeep && !Path.IsPathRooted(dt)) return;
             foreach (var ai in newdirs_)
             {
 
@@ -286,9 +287,9 @@ namespace CatgoryCorpusBuilder
 
             foreach (var d in kl.Values)
             {
-                var d_ = dir.Contains("\\Top\\") ? dir.Split(new string[] { "\\Top\\" }, StringSplitOptions.None)[1] : dir;
+                var d_ = dir.Contains(Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar) ? dir.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] : dir;
 
-                if (d_.Split('\\').Length > leveldeep && !dt.Contains(":")) return;
+                if (d_.Split(Path.DirectorySeparatorChar).Length > leveldeep && !Path.IsPathRooted(dt)) return;
 
                 loadrec(crp, cat, d, exclude);
             }

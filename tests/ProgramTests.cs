@@ -1,0 +1,104 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using AnswerCloudKnownObjects.Bayesian;
+using Xunit;
+
+namespace CatgoryCorpusBuilder.Tests
+{
+    // Runs the built program on a tree of its own, as the README starts it.
+    public class ProgramTests
+    {
+        private static string Page(string top, string folder, string text)
+        {
+            Directory.CreateDirectory(Path.Combine(top, folder));
+            var page = Path.Combine(top, folder, "page_1.txt");
+            File.WriteAllText(page, text);
+            return page;
+        }
+
+        // Top lies five folders deep, below folders whose names hold no piece of a category's name.
+        private static string Tree()
+        {
+            var top = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "tree", "Top");
+            Page(top, "Arts", "alpha shared shared");
+            Page(top, "Arts/Movies", "film");
+            Page(top, "Arts/A/B/C/D", "deep");
+            Page(top, "Science", "shared beta beta");
+            Page(top, "World", "worldword");
+            Page(top, "Adult", "adultword");
+            return top;
+        }
+
+        private static string Run(string top)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.ArgumentList.Add(Path.Combine(Path.GetDirectoryName(typeof(Corpus).Assembly.Location), "CatgoryCorpusBuilder.dll"));
+            start.ArgumentList.Add(top);
+            using var program = Process.Start(start);
+            program.StandardInput.Close();
+            var output = program.StandardOutput.ReadToEnd();
+            program.WaitForExit();
+            Assert.Equal(0, program.ExitCode);
+            return output;
+        }
+
+        private static string Corpus(string top, string folder)
+        {
+            return Path.Combine(top, folder, "corpus.txt");
+        }
+
+        [Fact]
+        public void EachCategoryDownToFourLevelsGetsItsCorpus()
+        {
+            var top = Tree();
+            Run(top);
+
+            foreach (var folder in new[] { "Arts", "Arts/Movies", "Arts/A", "Arts/A/B", "Arts/A/B/C", "Science", "World" })
+                Assert.True(File.Exists(Corpus(top, folder)), folder);
+            Assert.False(File.Exists(Corpus(top, "Adult")));
+            Assert.False(File.Exists(Corpus(top, "Arts/A/B/C/D")));
+
+            var arts = File.ReadAllLines(Corpus(top, "Arts")).Select(l => l.Split(' ')).ToDictionary(p => p[0], p => double.Parse(p[1], CultureInfo.InvariantCulture));
+            Assert.Equal(1.0, arts["alpha"]);
+            // hits: Arts and Arts/Movies, 4 words, 2 of them "shared";
+            // misses: Science and Adult, 4 words, 1 of them "shared": 0.5 / (0.5 + 0.25)
+            Assert.Equal(2.0 / 3, arts["shared"], 12);
+            Assert.False(arts.ContainsKey("worldword"));
+            Assert.False(arts.ContainsKey("deep"));
+        }
+
+        [Fact]
+        public void PagesAreReadFromTheirCacheOnTheNextRun()
+        {
+            var top = Tree();
+            Run(top);
+            var before = File.ReadAllText(Corpus(top, "Arts"));
+            Assert.Equal(new[] { "alpha 1", "shared 2" }, File.ReadAllLines(Path.Combine(top, "Arts", "page_1_Processed.txt")));
+
+            var page = Page(top, "Arts", "changed");
+            var stray = page.Replace(".txt", "_Processed_Processed.txt");
+            File.WriteAllText(stray, "alpha 1");
+            Run(top);
+
+            Assert.Equal(before, File.ReadAllText(Corpus(top, "Arts")));
+            Assert.False(File.Exists(stray));
+        }
+
+        [Fact]
+        public void BrokenCacheIsReportedAndTheRunGoesOn()
+        {
+            var top = Tree();
+            var page = Page(top, "Science", "shared");
+            File.WriteAllText(page.Replace(".txt", "_Processed.txt"), "shared two");
+
+            var output = Run(top);
+
+            Assert.Contains("! ERR " + page, output);
+            foreach (var folder in new[] { "Arts", "Arts/Movies", "Science", "World" })
+                Assert.True(File.Exists(Corpus(top, folder)), folder);
+        }
+    }
+}
