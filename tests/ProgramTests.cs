@@ -45,7 +45,7 @@ namespace CatgoryCorpusBuilder.Tests
             return output;
         }
 
-        private static string Corpus(string top, string folder)
+        private static string CorpusFile(string top, string folder)
         {
             return Path.Combine(top, folder, "corpus.txt");
         }
@@ -57,11 +57,11 @@ namespace CatgoryCorpusBuilder.Tests
             Run(top);
 
             foreach (var folder in new[] { "Arts", "Arts/Movies", "Arts/A", "Arts/A/B", "Arts/A/B/C", "Science", "World" })
-                Assert.True(File.Exists(Corpus(top, folder)), folder);
-            Assert.False(File.Exists(Corpus(top, "Adult")));
-            Assert.False(File.Exists(Corpus(top, "Arts/A/B/C/D")));
+                Assert.True(File.Exists(CorpusFile(top, folder)), folder);
+            Assert.False(File.Exists(CorpusFile(top, "Adult")));
+            Assert.False(File.Exists(CorpusFile(top, "Arts/A/B/C/D")));
 
-            var arts = File.ReadAllLines(Corpus(top, "Arts")).Select(l => l.Split(' ')).ToDictionary(p => p[0], p => double.Parse(p[1], CultureInfo.InvariantCulture));
+            var arts = File.ReadAllLines(CorpusFile(top, "Arts")).Select(l => l.Split(' ')).ToDictionary(p => p[0], p => double.Parse(p[1], CultureInfo.InvariantCulture));
             Assert.Equal(1.0, arts["alpha"]);
             // hits: Arts and Arts/Movies, 4 words, 2 of them "shared";
             // misses: Science and Adult, 4 words, 1 of them "shared": 0.5 / (0.5 + 0.25)
@@ -75,7 +75,7 @@ namespace CatgoryCorpusBuilder.Tests
         {
             var top = Tree();
             Run(top);
-            var before = File.ReadAllText(Corpus(top, "Arts"));
+            var before = File.ReadAllText(CorpusFile(top, "Arts"));
             Assert.Equal(new[] { "alpha 1", "shared 2" }, File.ReadAllLines(Path.Combine(top, "Arts", "page_1_Processed.txt")));
 
             var page = Page(top, "Arts", "changed");
@@ -83,7 +83,7 @@ namespace CatgoryCorpusBuilder.Tests
             File.WriteAllText(stray, "alpha 1");
             Run(top);
 
-            Assert.Equal(before, File.ReadAllText(Corpus(top, "Arts")));
+            Assert.Equal(before, File.ReadAllText(CorpusFile(top, "Arts")));
             Assert.False(File.Exists(stray));
         }
 
@@ -98,7 +98,7 @@ namespace CatgoryCorpusBuilder.Tests
 
             Assert.Contains("! ERR " + page, output);
             foreach (var folder in new[] { "Arts", "Arts/Movies", "Science", "World" })
-                Assert.True(File.Exists(Corpus(top, folder)), folder);
+                Assert.True(File.Exists(CorpusFile(top, folder)), folder);
         }
     }
 }
