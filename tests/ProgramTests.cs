@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -19,15 +20,17 @@ namespace CatgoryCorpusBuilder.Tests
             return page;
         }
 
-        // Top lies five folders deep, below folders whose names hold no piece of a category's name.
+        // Top lies five folders deep, below a folder named like the category Arts.
         private static string Tree()
         {
-            var top = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "tree", "Top");
+            var top = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "arts", "Top");
             Page(top, "Arts", "alpha shared shared");
             Page(top, "Arts/Movies", "film");
+            Page(top, "Arts/A", "letter shared");
             Page(top, "Arts/A/B/C/D", "deep");
             Page(top, "Science", "shared beta beta");
             Page(top, "World", "worldword");
+            Page(top, "Regional", "regionword");
             Page(top, "Adult", "adultword");
             return top;
         }
@@ -50,6 +53,11 @@ namespace CatgoryCorpusBuilder.Tests
             return Path.Combine(top, folder, "corpus.txt");
         }
 
+        private static Dictionary<string, double> Probabilities(string top, string folder)
+        {
+            return File.ReadAllLines(CorpusFile(top, folder)).Select(l => l.Split(' ')).ToDictionary(p => p[0], p => double.Parse(p[1], CultureInfo.InvariantCulture));
+        }
+
         [Fact]
         public void EachCategoryDownToFourLevelsGetsItsCorpus()
         {
@@ -61,13 +69,16 @@ namespace CatgoryCorpusBuilder.Tests
             Assert.False(File.Exists(CorpusFile(top, "Adult")));
             Assert.False(File.Exists(CorpusFile(top, "Arts/A/B/C/D")));
 
-            var arts = File.ReadAllLines(CorpusFile(top, "Arts")).Select(l => l.Split(' ')).ToDictionary(p => p[0], p => double.Parse(p[1], CultureInfo.InvariantCulture));
+            var arts = Probabilities(top, "Arts");
             Assert.Equal(1.0, arts["alpha"]);
-            // hits: Arts and Arts/Movies, 4 words, 2 of them "shared";
+            // hits: Arts, Arts/Movies and Arts/A, 6 words, 3 of them "shared";
             // misses: Science and Adult, 4 words, 1 of them "shared": 0.5 / (0.5 + 0.25)
             Assert.Equal(2.0 / 3, arts["shared"], 12);
             Assert.False(arts.ContainsKey("worldword"));
+            Assert.False(arts.ContainsKey("regionword"));
             Assert.False(arts.ContainsKey("deep"));
+            // The piece "A" drops only folders named A, so the misses are again Science and Adult.
+            Assert.Equal(2.0 / 3, Probabilities(top, "Arts/A")["shared"], 12);
         }
 
         [Fact]
