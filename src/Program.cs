@@ -195,15 +195,15 @@ namespace CatgoryCorpusBuilder
                 if (orgs.Length > 1)
                 {
                     // Example: category "Arts\Movies_and_TV" gives the pieces Arts, Movies, and,
-                    // TV, world, regional, reference. Any folder whose path below the base has one of
-                    // these as a folder name or "_" piece of one, ignoring case, is skipped with its
-                    // whole subtree.
+                    // TV, world, regional, reference. Any folder whose path below the base, cut the
+                    // same way, has one of these as a piece, ignoring case, is skipped with its whole
+                    // subtree.
                     string fu = orgs[1] + ",world,regional,reference";
                     var orgnames = fu.Split(new string[] { Path.DirectorySeparatorChar.ToString(), "_", "," }, StringSplitOptions.None);
                     foreach (var s in orgnames)
                     {
                         // "and" and empty pieces are ignored because they would match many folders.
-                        if (s != "" && s.ToLower() != "and" && Path.GetRelativePath(basedir, dir).ToLower().Split(Path.DirectorySeparatorChar, '_').Contains(s.ToLower()) && exclude)
+                        if (s != "" && s.ToLower() != "and" && Path.GetRelativePath(basedir, dir).ToLower().Split(Path.DirectorySeparatorChar, '_', ',').Contains(s.ToLower()) && exclude)
                         {
 
                             return;
