@@ -200,10 +200,11 @@ namespace CatgoryCorpusBuilder
                     // subtree.
                     string fu = orgs[1] + ",world,regional,reference";
                     var orgnames = fu.Split(new string[] { Path.DirectorySeparatorChar.ToString(), "_", "," }, StringSplitOptions.None);
+                    var dirnames = Path.GetRelativePath(basedir, dir).ToLower().Split(Path.DirectorySeparatorChar, '_', ',');
                     foreach (var s in orgnames)
                     {
                         // "and" and empty pieces are ignored because they would match many folders.
-                        if (s != "" && s.ToLower() != "and" && Path.GetRelativePath(basedir, dir).ToLower().Split(Path.DirectorySeparatorChar, '_', ',').Contains(s.ToLower()) && exclude)
+                        if (s != "" && s.ToLower() != "and" && dirnames.Contains(s.ToLower()) && exclude)
                         {
 
                             return;
