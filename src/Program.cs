@@ -20,11 +20,11 @@ namespace CatgoryCorpusBuilder
         static void Main(string[] args)
         {
             if (args.Length > 0) basedir = args[0];
-            string[] adultdirs = Directory.GetDirectories(basedir);
+            string[] topdirs = Directory.GetDirectories(basedir);
 
 
 
-            foreach (var d in adultdirs)
+            foreach (var d in topdirs)
             {
                 // Top-level folders ending in "adult" are never queued, so neither they nor their
                 // subfolders get a corpus.
