@@ -229,7 +229,6 @@ namespace CatgoryCorpusBuilder
 
 
             var files = Directory.GetFiles(dir, "page_*.txt");
-            int countf = 0;
             foreach (var f in files)
             {
                 // Cache files are not read as pages; they are loaded through their source page
