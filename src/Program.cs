@@ -13,6 +13,7 @@ namespace CatgoryCorpusBuilder
         static string basedir = "D:\\Discs\\apps\\zip\\Top";
         // "{ mobile sub category } \ Top \ { first sub category } \ ... { n level sub category }" ?
         static int leveldeep = 4;
+        static string topmarker = Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar;
         static Queue<string> q = new Queue<string>(100000);
         static Dictionary<string, Corpus> Corpuses = new Dictionary<string, Corpus>();
         static System.Collections.Generic.List<string> donethreads = new List<string>();
@@ -64,13 +65,13 @@ namespace CatgoryCorpusBuilder
                 // Depth is measured on the part of the path after "\Top\"; a path without that
                 // marker is kept whole, so the base folder itself, a rooted path, is never cut off
                 // by the depth test.
-                var st = n.Contains(Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar) ? n.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] : n;
+                var st = n.Contains(topmarker) ? n.Split(new string[] { topmarker }, StringSplitOptions.None)[1] : n;
 
 
                 // Example: "Arts\Movies\Genres\Drama\Classic" has 5 parts, more than leveldeep 4,
                 // so it is skipped along with everything below it.
                 if (st.Split(Path.DirectorySeparatorChar).Length > leveldeep && !Path.IsPathRooted(st)) return;
-                Console.WriteLine(n.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] + " " + File.Exists(Path.Combine(n, "corpus.txt")));
+                Console.WriteLine(n.Split(new string[] { topmarker }, StringSplitOptions.None)[1] + " " + File.Exists(Path.Combine(n, "corpus.txt")));
 
                 Console.WriteLine("=========================================================");
                 // Any earlier corpus is removed so the category is always rebuilt from its pages.
@@ -83,7 +84,7 @@ namespace CatgoryCorpusBuilder
 
 
 
-                    var ct = n.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1].Split(new string[] { Path.DirectorySeparatorChar.ToString() }, StringSplitOptions.None).Length;
+                    var ct = n.Split(new string[] { topmarker }, StringSplitOptions.None)[1].Split(new string[] { Path.DirectorySeparatorChar.ToString() }, StringSplitOptions.None).Length;
 
                     Filter crpt = new Filter();
                     Corpus crp = new Corpus();
@@ -174,8 +175,8 @@ namespace CatgoryCorpusBuilder
         private static void loadrec(Corpus crp, string cat, string dir, bool exclude)
         {
 
-            string dt = dir.Contains(Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar) ? dir.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] : dir;
-            string cat_ = cat.Contains(Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar) ? cat.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] : cat;
+            string dt = dir.Contains(topmarker) ? dir.Split(new string[] { topmarker }, StringSplitOptions.None)[1] : dir;
+            string cat_ = cat.Contains(topmarker) ? cat.Split(new string[] { topmarker }, StringSplitOptions.None)[1] : cat;
             if (dt.Split(Path.DirectorySeparatorChar).Length > leveldeep && !Path.IsPathRooted(dt)) return;
 
             // Progress is printed at most once every 5 seconds, so the deep recursion does not
@@ -191,7 +192,7 @@ namespace CatgoryCorpusBuilder
 
 
                 // strict : exclude needs no further checks!
-                var orgs = cat.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None);
+                var orgs = cat.Split(new string[] { topmarker }, StringSplitOptions.None);
                 if (orgs.Length > 1)
                 {
                     // Example: category "Arts\Movies_and_TV" gives the pieces Arts, Movies, and,
@@ -266,7 +267,7 @@ namespace CatgoryCorpusBuilder
             // below draws again on a duplicate key, since Add would throw.
             SortedDictionary<double, string> kl = new SortedDictionary<double, string>();
             var rnd = new Random(DateTime.Now.Millisecond);
-            var dt_ = dir.Contains(Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar) ? dir.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] : dir;
+            var dt_ = dir.Contains(topmarker) ? dir.Split(new string[] { topmarker }, StringSplitOptions.None)[1] : dir;
 
             if (dt_.Split(Path.DirectorySeparatorChar).Length > leveldeep && !Path.IsPathRooted(dt)) return;
             foreach (var ai in newdirs_)
@@ -287,7 +288,7 @@ namespace CatgoryCorpusBuilder
 
             foreach (var d in kl.Values)
             {
-                var d_ = dir.Contains(Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar) ? dir.Split(new string[] { Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1] : dir;
+                var d_ = dir.Contains(topmarker) ? dir.Split(new string[] { topmarker }, StringSplitOptions.None)[1] : dir;
 
                 if (d_.Split(Path.DirectorySeparatorChar).Length > leveldeep && !Path.IsPathRooted(dt)) return;
 
